@@ -1,0 +1,49 @@
+using System.IO;
+using System.Xml;
+using Weltavex.FeedParser.Atom;
+using NUnit.Framework;
+
+namespace Weltavex.FeedParser
+{
+    /// <summary>
+    /// Тестирует работу системы с файлом в соответствии со стандартом Atom
+    /// </summary>
+    public class StandartAtomTest
+    {
+
+        private readonly AtomFeed _Feed;
+
+        /// <summary>
+        /// Загружает ленту для анализа
+        /// </summary>
+        public StandartAtomTest()
+        {
+            // The cast assumes FeedHelper detects the sample as Atom; a different feed type throws
+            // when the fixture is built.
+            var xml = XmlReader.Create(new StringReader(Resources.AtomExample));
+            _Feed = (AtomFeed) FeedHelper.GetFeed(xml);
+        }
+
+        /// <summary>
+        /// Тестирует информацию о ленте
+        /// </summary>
+        [TestCase]
+        public void TestFeedData()
+        {
+            Assert.AreEqual("Example Feed", _Feed.Title.Text);
+            Assert.AreEqual("http://example.org/", _Feed.Link.Href);
+            // DateTime.Parse converts the "Z" time to local time, so the parser must produce a
+            // value of the same kind and offset for equality to hold.
+            Assert.AreEqual(System.DateTime.Parse("2003-12-13T18:30:02Z"), _Feed.Updated);
+            Assert.AreEqual("John Doe", _Feed.Author.Name);
+        }
+
+        /// <summary>
+        /// Проверяет элементы ленты
+        /// </summary>
+        [TestCase]
+        public void ItemsTest()
+        {
+        }
+    }
+}
