@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using Weltavex.FeedParser.Rss;
-using Weltavex.Common;
 
 namespace Weltavex.FeedParser
 {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Weltavex.FeedParser.Atom;
 using NUnit.Framework;
@@ -44,6 +45,12 @@ namespace Weltavex.FeedParser
         [TestCase]
         public void ItemsTest()
         {
+            var item = ((IFeed) _Feed).Items.Single();
+            Assert.AreEqual("Atom-Powered Robots Run Amok", item.Title);
+            Assert.AreEqual(new System.Uri("http://example.org/2003/12/13/atom03"), item.Link);
+            Assert.AreEqual("Some text.", item.Description);
+            Assert.AreEqual(System.DateTime.Parse("2003-12-13T18:30:02Z"), item.PublicationDate);
+            Assert.AreEqual(StringHelper.GetGuidByString("urn:uuid:1225c695-cfb8-4ebb-aaaa-80da344efa6a"), item.LocalId);
         }
     }
 }
