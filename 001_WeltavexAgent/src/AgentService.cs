@@ -11,13 +11,24 @@ namespace Weltavex.Agent
 {
     /// <summary>
     /// Windows service that loops over every stored feed, adds new entries and submits them, until
-    /// stopped by pause or shutdown.
+    /// stopped by pause, stop or shutdown.
     /// </summary>
     public class AgentService : ServiceBase
     {
         private Thread _Thread;
         private bool _Ok;
         private ManualResetEvent _WaitHandle;
+
+        public static void Main()
+        {
+            Run( new AgentService() );
+        }
+
+        public AgentService()
+        {
+            ServiceName = "Weltavex.Agent";
+            CanPauseAndContinue = CanShutdown = true;
+        }
 
         protected override void OnStart( string[] args )
         {
@@ -39,6 +50,10 @@ namespace Weltavex.Agent
             _Ok = true;
             _Thread.Start();
         }
+        protected override void OnStop()
+        {
+            OnShutdown();
+        }
         protected override void OnShutdown()
         {
             _Ok = false;
@@ -57,7 +72,7 @@ namespace Weltavex.Agent
                         try
                         {
                             WebRequest request = WebRequest.Create( feed.Link );
-                            Stream stream = request.GetResponse().GetResponseStream();
+                            using Stream stream = request.GetResponse().GetResponseStream();
                             XmlReader reader = XmlReader.Create( stream );
 
                             // Entries whose LocalId already appears among the feed's items are
@@ -75,7 +90,7 @@ namespace Weltavex.Agent
                                     Date = item.PublicationDate,
                                     Description = item.Description,
                                     Feed = feed,
-                                    Link = item.Link.ToString(),
+                                    Link = item.Link?.ToString(),
                                     LocalId = item.LocalId,
                                     Title = item.Title
                                 };

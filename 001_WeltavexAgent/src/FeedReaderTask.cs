@@ -32,7 +32,7 @@ namespace Weltavex.Agent
         {
             if(!result.IsCompleted) return;
 
-            Stream stream = _Request.EndGetResponse( result ).GetResponseStream();
+            using Stream stream = _Request.EndGetResponse( result ).GetResponseStream();
             XmlReader reader = XmlReader.Create( stream );
             // An entry counts as already stored when an item with the same LocalId exists in the
             // feed, so a LocalId seen before is never added twice.
@@ -49,7 +49,7 @@ namespace Weltavex.Agent
                     Date = item.PublicationDate,
                     Description = item.Description,
                     Feed = _Feed,
-                    Link = item.Link.ToString(),
+                    Link = item.Link?.ToString(),
                     LocalId = item.LocalId,
                     Title = item.Title
                 };

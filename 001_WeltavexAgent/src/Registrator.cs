@@ -24,7 +24,7 @@ namespace Weltavex.Agent
                         try
                         {
                             WebRequest request = WebRequest.Create(feed.Link);
-                            Stream stream = request.GetResponse().GetResponseStream();
+                            using Stream stream = request.GetResponse().GetResponseStream();
                             XmlReader reader = XmlReader.Create(stream);
 
                             foreach(IFeedItem feedItem in FeedHelper.GetFeed(reader).Items)
@@ -41,7 +41,7 @@ namespace Weltavex.Agent
                                     Date = feedItem.PublicationDate,
                                     Description = feedItem.Description,
                                     Feed = feed,
-                                    Link = feedItem.Link.ToString(),
+                                    Link = feedItem.Link?.ToString(),
                                     LocalId = feedItem.LocalId,
                                     Title = feedItem.Title
                                 };
