@@ -83,6 +83,7 @@ namespace Weltavex.Agent
                 // The third pass has begun, so the second pass and its submit are done.
                 Wait(() => { lock (lines) return lines.Count(l => l.StartsWith("Рассматривается фид: ")) > 6; });
                 process.Kill();
+                process.WaitForExit();
             }
             lock (lines)
                 CollectionAssert.AreEquivalent(new[] { "Star City", "", "The Engine That Does More", "Astronauts' Dirty Laundry", "Atom-Powered Robots Run Amok" },

@@ -90,9 +90,10 @@ namespace SqlServer
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception e)
             {
-                // The client went away.
+                // The client went away, or sent what this stand-in does not handle.
+                Console.WriteLine("Session ended: " + e.Message);
             }
         }
 

@@ -44,7 +44,6 @@ namespace Weltavex.FeedParser.Atom
             _Updated = DateTime.Parse(root.GetValueOrEmpty("updated"));
         }
 
-        public string Id { get { return _Id; } }
         public AtomTypedText Title { get { return new AtomTypedText(_Document.DocumentElement["title", Namespace]); } }
         public AtomLink Link { get { return new AtomLink(_Document.DocumentElement["link", Namespace]); } }
         public DateTime Updated { get { return _Updated; } }
