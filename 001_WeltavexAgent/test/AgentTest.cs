@@ -78,7 +78,7 @@ namespace Weltavex.Agent
             start.EnvironmentVariables["LANG"] = "C.UTF-8";
             using (var process = Process.Start(start))
             {
-                process.OutputDataReceived += (sender, e) => { lock (lines) lines.Add(e.Data); };
+                process.OutputDataReceived += (sender, e) => { lock (lines) lines.Add(e.Data ?? ""); };
                 process.BeginOutputReadLine();
                 // The third pass has begun, so the second pass and its submit are done.
                 Wait(() => { lock (lines) return lines.Count(l => l.StartsWith("Рассматривается фид: ")) > 6; });
