@@ -123,7 +123,7 @@ namespace SqlServer
         private void Send()
         {
             var data = _Reply.ToArray();
-            for (int offset = 0, id = 1; offset < data.Length || offset == 0; offset += PacketSize - 8, id++)
+            for (int offset = 0, id = 1; ; offset += PacketSize - 8, id++)
             {
                 var length = Math.Min(PacketSize - 8, data.Length - offset);
                 var last = offset + length >= data.Length;
