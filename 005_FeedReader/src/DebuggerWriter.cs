@@ -19,6 +19,11 @@ namespace Weltavex.ClientSite
             Write(value.ToString());
         }
 
+        public override void Write(char[] buffer, int index, int count)
+        {
+            Write(new string(buffer, index, count));
+        }
+
         public override void Write(string value)
         {
             Debugger.Log(0, null, value);
