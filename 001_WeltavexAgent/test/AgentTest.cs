@@ -35,6 +35,7 @@ namespace Weltavex.Agent
                     lock (Served) Served.TryGetValue(context.Request.Url.AbsolutePath, out text);
                     var bytes = Encoding.UTF8.GetBytes(text ?? "");
                     context.Response.StatusCode = text == null ? 404 : 200;
+                    context.Response.ContentLength64 = bytes.Length;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }
