@@ -3,6 +3,7 @@ using System.Net;
 using System.Xml;
 using System.Linq;
 using System.Threading;
+using System.Diagnostics;
 using System.ServiceProcess;
 using System.Collections.Generic;
 using Weltavex.FeedParser;
@@ -67,40 +68,52 @@ namespace Weltavex.Agent
                 // current pass and its SubmitChanges have finished.
                 while(_Ok)
                 {
-                    foreach(Feed feed in context.Feeds)
+                    // A pass that fails, as when the database refuses its submit, is logged and
+                    // the next pass starts; its entries stay in the context for the next submit.
+                    try
                     {
-                        try
+                        foreach(Feed feed in context.Feeds)
                         {
-                            WebRequest request = WebRequest.Create( feed.Link );
-                            using Stream stream = request.GetResponse().GetResponseStream();
-                            XmlReader reader = XmlReader.Create( stream );
-
-                            // Entries whose LocalId already appears among the feed's items are
-                            // skipped.
-                            IEnumerable<IFeedItem> items = from curr in FeedHelper.GetFeed( reader ).Items
-                                                           where (from exists in feed.Items
-                                                                  where exists.LocalId == curr.LocalId
-                                                                  select exists).FirstOrDefault() == null
-                                                           select curr;
-                            foreach(IFeedItem item in items)
+                            try
                             {
-                                FeedItem feedItem = new FeedItem
+                                WebRequest request = WebRequest.Create( feed.Link );
+                                using Stream stream = request.GetResponse().GetResponseStream();
+                                XmlReader reader = XmlReader.Create( stream );
+
+                                // Entries whose LocalId already appears among the feed's items are
+                                // skipped.
+                                IEnumerable<IFeedItem> items = from curr in FeedHelper.GetFeed( reader ).Items
+                                                               where (from exists in feed.Items
+                                                                      where exists.LocalId == curr.LocalId
+                                                                      select exists).FirstOrDefault() == null
+                                                               select curr;
+                                foreach(IFeedItem item in items)
                                 {
-                                    Author = item.Author,
-                                    Date = item.PublicationDate,
-                                    Description = item.Description,
-                                    Feed = feed,
-                                    Link = item.Link?.ToString(),
-                                    LocalId = item.LocalId,
-                                    Title = item.Title
-                                };
-                                feed.Items.Add( feedItem );
+                                    FeedItem feedItem = new FeedItem
+                                    {
+                                        Author = item.Author,
+                                        Date = item.PublicationDate,
+                                        Description = item.Description,
+                                        Feed = feed,
+                                        Link = item.Link?.ToString(),
+                                        LocalId = item.LocalId,
+                                        Title = item.Title
+                                    };
+                                    feed.Items.Add( feedItem );
+                                }
+                            }
+                            catch(System.Exception e)
+                            {
+                                Trace.TraceError( "{0}: {1}", feed.Link, e );
                             }
                         }
-                        catch { }
+                        // Saves the entries from every feed in this pass in one submit, once per pass.
+                        context.SubmitChanges();
                     }
-                    // Saves the entries from every feed in this pass in one submit, once per pass.
-                    context.SubmitChanges();
+                    catch(System.Exception e)
+                    {
+                        Trace.TraceError( e.ToString() );
+                    }
                 }
             }
             // Set only after the context is disposed, so a waiting OnPause or OnShutdown returns

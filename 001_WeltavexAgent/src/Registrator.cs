@@ -18,43 +18,53 @@ namespace Weltavex.Agent
             {
                 while(true)
                 {
-                    foreach(Feed feed in context.Feeds)
+                    try
                     {
-                        System.Console.WriteLine("Рассматривается фид: {0}", feed.Title);
-                        try
+                        foreach(Feed feed in context.Feeds)
                         {
-                            WebRequest request = WebRequest.Create(feed.Link);
-                            using Stream stream = request.GetResponse().GetResponseStream();
-                            XmlReader reader = XmlReader.Create(stream);
-
-                            foreach(IFeedItem feedItem in FeedHelper.GetFeed(reader).Items)
+                            System.Console.WriteLine("Рассматривается фид: {0}", feed.Title);
+                            try
                             {
-                                // Any stored item with the same LocalId counts as a duplicate, so
-                                // the entry is skipped.
-                                int exists = feed.Items.Where(curr => curr.LocalId == feedItem.LocalId).Count();
-                                if(exists > 0) continue;
+                                WebRequest request = WebRequest.Create(feed.Link);
+                                using Stream stream = request.GetResponse().GetResponseStream();
+                                XmlReader reader = XmlReader.Create(stream);
 
-                                FeedItem item = new FeedItem
+                                foreach(IFeedItem feedItem in FeedHelper.GetFeed(reader).Items)
                                 {
-                                    Id = System.Guid.NewGuid(),
-                                    Author = feedItem.Author,
-                                    Date = feedItem.PublicationDate,
-                                    Description = feedItem.Description,
-                                    Feed = feed,
-                                    Link = feedItem.Link?.ToString(),
-                                    LocalId = feedItem.LocalId,
-                                    Title = feedItem.Title
-                                };
-                                feed.Items.Add(item);
+                                    // Any stored item with the same LocalId counts as a duplicate, so
+                                    // the entry is skipped.
+                                    int exists = feed.Items.Where(curr => curr.LocalId == feedItem.LocalId).Count();
+                                    if(exists > 0) continue;
 
-                                System.Console.WriteLine("Добавлена запись: {0}", feedItem.Title);
+                                    FeedItem item = new FeedItem
+                                    {
+                                        Id = System.Guid.NewGuid(),
+                                        Author = feedItem.Author,
+                                        Date = feedItem.PublicationDate,
+                                        Description = feedItem.Description,
+                                        Feed = feed,
+                                        Link = feedItem.Link?.ToString(),
+                                        LocalId = feedItem.LocalId,
+                                        Title = feedItem.Title
+                                    };
+                                    feed.Items.Add(item);
+
+                                    System.Console.WriteLine("Добавлена запись: {0}", feedItem.Title);
+                                }
+                            }
+                            catch(System.Exception e)
+                            {
+                                System.Console.WriteLine("Ошибка: {0}", e.Message);
                             }
                         }
-                        catch { }
+                        // Submits once per pass over all feeds, then the next pass starts at once with
+                        // no pause.
+                        context.SubmitChanges();
                     }
-                    // Submits once per pass over all feeds, then the next pass starts at once with
-                    // no pause.
-                    context.SubmitChanges();
+                    catch(System.Exception e)
+                    {
+                        System.Console.WriteLine("Ошибка: {0}", e.Message);
+                    }
                 }
             }
         }

@@ -19,6 +19,9 @@ namespace Weltavex.Agent
     {
         private const string Root = "http://127.0.0.1:18080/";
         private static readonly Dictionary<string, string> Served = new Dictionary<string, string>();
+        private static int Requests;
+        // An entry with an unset date, which the database refuses, fails each pass's submit.
+        private static readonly string UnsetDate = Resources.AtomExample.Replace("</feed>", "<entry><title>Unset</title><id>urn:unset</id><updated>0001-01-01T00:00:00Z</updated></entry></feed>");
         private readonly HttpListener _Listener = new HttpListener();
 
         [OneTimeSetUp]
@@ -33,6 +36,7 @@ namespace Weltavex.Agent
                     var context = _Listener.GetContext();
                     string text;
                     lock (Served) Served.TryGetValue(context.Request.Url.AbsolutePath, out text);
+                    Interlocked.Increment(ref Requests);
                     var bytes = Encoding.UTF8.GetBytes(text ?? "");
                     context.Response.StatusCode = text == null ? 404 : 200;
                     context.Response.ContentLength64 = bytes.Length;
@@ -71,8 +75,11 @@ namespace Weltavex.Agent
                 if (watch.Elapsed.TotalSeconds > 60) Assert.Fail("Timed out");
         }
 
-        [Test]
-        public void RegistratorStoresNewEntriesOnce()
+        /// <summary>
+        /// Runs Registrator.exe until its third pass has begun, so the second pass and its submit
+        /// are done, and returns what it printed.
+        /// </summary>
+        private static List<string> RunRegistrator()
         {
             var lines = new List<string>();
             var start = new ProcessStartInfo("mono", "Registrator.exe") { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8, WorkingDirectory = TestContext.CurrentContext.TestDirectory };
@@ -81,17 +88,32 @@ namespace Weltavex.Agent
             {
                 process.OutputDataReceived += (sender, e) => { lock (lines) lines.Add(e.Data ?? ""); };
                 process.BeginOutputReadLine();
-                // The third pass has begun, so the second pass and its submit are done.
                 Wait(() => { lock (lines) return lines.Count(l => l.StartsWith("Рассматривается фид: ")) > 6; });
                 process.Kill();
                 process.WaitForExit();
             }
+            return lines;
+        }
+
+        [Test]
+        public void RegistratorStoresNewEntriesOnce()
+        {
+            var lines = RunRegistrator();
             lock (lines)
                 CollectionAssert.AreEquivalent(new[] { "Star City", "", "The Engine That Does More", "Astronauts' Dirty Laundry", "Atom-Powered Robots Run Amok" },
                     lines.Where(l => l.StartsWith("Добавлена запись: ")).Select(l => l.Substring(18)));
             using (var context = new FeedDataContext())
                 Assert.AreEqual(1, context.FeedItems.Count(i => i.Feed.Link == Root + "rss" && i.Link == null));
             Assert.AreEqual(5, StoredEntries());
+        }
+
+        [Test]
+        public void RegistratorGoesOnAfterAFailedSubmit()
+        {
+            lock (Served) Served["/atom"] = UnsetDate;
+            var lines = RunRegistrator();
+            lock (lines) Assert.IsTrue(lines.Any(l => l.StartsWith("Ошибка: SqlDateTime overflow")));
+            Assert.AreEqual(0, StoredEntries());
         }
 
         private class Service : AgentService
@@ -106,7 +128,15 @@ namespace Weltavex.Agent
         public void ServiceStoresEntriesUntilPausedAndAgainAfterContinueUntilStopped()
         {
             var service = new Service();
+            lock (Served) Served["/atom"] = UnsetDate;
+            int requests = Requests;
             service.Start();
+            // The second pass has begun, so the first one and its failed submit are done.
+            Wait(() => Requests > requests + 2);
+            service.Pause();
+            Assert.AreEqual(0, StoredEntries());
+            lock (Served) Served["/atom"] = Resources.AtomExample;
+            service.Continue();
             Wait(() => StoredEntries() == 5);
             service.Pause();
             lock (Served)
