@@ -32,30 +32,39 @@ namespace Weltavex.Agent
         {
             if(!result.IsCompleted) return;
 
-            using Stream stream = _Request.EndGetResponse( result ).GetResponseStream();
-            XmlReader reader = XmlReader.Create( stream );
-            // An entry counts as already stored when an item with the same LocalId exists in the
-            // feed, so a LocalId seen before is never added twice.
-            IEnumerable<IFeedItem> items = from curr in FeedHelper.GetFeed( reader ).Items
-                                           where (from exists in _Feed.Items
-                                                  where exists.LocalId == curr.LocalId
-                                                  select exists).FirstOrDefault() == null
-                                           select curr;
-            foreach(IFeedItem item in items)
+            // A failed download or parse is logged; an exception left to reach the thread pool
+            // would end the process.
+            try
             {
-                FeedItem feedItem = new FeedItem
+                using Stream stream = _Request.EndGetResponse( result ).GetResponseStream();
+                XmlReader reader = XmlReader.Create( stream );
+                // An entry counts as already stored when an item with the same LocalId exists in the
+                // feed, so a LocalId seen before is never added twice.
+                IEnumerable<IFeedItem> items = from curr in FeedHelper.GetFeed( reader ).Items
+                                               where (from exists in _Feed.Items
+                                                      where exists.LocalId == curr.LocalId
+                                                      select exists).FirstOrDefault() == null
+                                               select curr;
+                foreach(IFeedItem item in items)
                 {
-                    Author = item.Author,
-                    Date = item.PublicationDate,
-                    Description = item.Description,
-                    Feed = _Feed,
-                    Link = item.Link?.ToString(),
-                    LocalId = item.LocalId,
-                    Title = item.Title
-                };
-                // Items are only added to the collection here; nothing in this class saves them to
-                // the database.
-                _Feed.Items.Add( feedItem );
+                    FeedItem feedItem = new FeedItem
+                    {
+                        Author = item.Author,
+                        Date = item.PublicationDate,
+                        Description = item.Description,
+                        Feed = _Feed,
+                        Link = item.Link?.ToString(),
+                        LocalId = item.LocalId,
+                        Title = item.Title
+                    };
+                    // Items are only added to the collection here; nothing in this class saves them to
+                    // the database.
+                    _Feed.Items.Add( feedItem );
+                }
+            }
+            catch(System.Exception e)
+            {
+                System.Diagnostics.Trace.TraceError( "{0}: {1}", _Feed.Link, e );
             }
         }
     }

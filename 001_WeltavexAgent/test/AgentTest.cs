@@ -178,14 +178,22 @@ namespace Weltavex.Agent
         [Test]
         public void FeedReaderTaskAddsTheEntriesTheFeedDoesNotHold()
         {
+            var log = new System.IO.StringWriter();
+            Trace.Listeners.Add(new TextWriterTraceListener(log) { Name = "test" });
             using (var context = new FeedDataContext())
             {
                 var feed = context.Feeds.Single(f => f.Link == Root + "rss");
                 feed.Items.Add(new FeedItem { Feed = feed, Title = "Star City", LocalId = "http://liftoff.msfc.nasa.gov/2003/06/03.html#item573".GetGuidByString() });
+                // A feed that answers 404 adds nothing; its error is logged, not thrown on the thread pool.
+                var missing = new Feed { Link = Root + "missing" };
+                new FeedReaderTask(missing);
                 new FeedReaderTask(feed);
                 Wait(() => feed.Items.Any(i => i.Title == "Astronauts' Dirty Laundry"));
                 CollectionAssert.AreEquivalent(new[] { "Star City", "", "The Engine That Does More", "Astronauts' Dirty Laundry" }, feed.Items.Select(i => i.Title));
+                Wait(() => log.ToString().Contains(Root + "missing: System.Net.WebException"));
+                CollectionAssert.IsEmpty(missing.Items);
             }
+            Trace.Listeners.Remove("test");
         }
     }
 }
