@@ -18,7 +18,7 @@ namespace Weltavex.FeedParser.Atom
 
         private readonly XmlDocument _Document;
         private string _Id;
-        private string _Tittle;
+        private string _Title;
         private DateTime _Updated;
 
         public AtomFeed() : this(new XmlDocument())
@@ -40,7 +40,7 @@ namespace Weltavex.FeedParser.Atom
         {
             var root = _Document.DocumentElement;
             _Id = root.GetValueOrEmpty("id");
-            _Tittle = root.GetValueOrEmpty("title");
+            _Title = root.GetValueOrEmpty("title");
             _Updated = DateTime.Parse(root.GetValueOrEmpty("updated"));
         }
 
@@ -54,7 +54,7 @@ namespace Weltavex.FeedParser.Atom
             get { return _Document.GetElementsByTagName("entry", Namespace).Cast<XmlElement>().Select(e => new AtomEntry(e)); }
         }
 
-        string IFeed.Title { get { return _Tittle; } }
+        string IFeed.Title { get { return _Title; } }
         Uri IFeed.Link { get { return new Uri(Link.Href); } }
         string IFeed.Description { get { return _Document.DocumentElement.GetValueOrEmpty("subtitle"); } }
         DateTime IFeed.PublicationDate { get { return _Updated; } }
