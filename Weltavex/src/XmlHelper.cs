@@ -27,10 +27,7 @@ namespace Weltavex
       if (items.Count < 1 || items[0].NodeType != XmlNodeType.Element)
         return string.Empty;
       else
-      {
-        var element = (XmlElement)items[0];
-        return element.InnerText ?? string.Empty;
-      }
+        return items[0].InnerText ?? string.Empty;
     }
   }
 }
