@@ -10,15 +10,15 @@ namespace Weltavex.Agent
     {
         public ServiceInstaller()
         {
-            ServiceProcessInstaller ProcessInstaller = new ServiceProcessInstaller();
-            System.ServiceProcess.ServiceInstaller Installer = new System.ServiceProcess.ServiceInstaller();
+            ServiceProcessInstaller processInstaller = new ServiceProcessInstaller();
+            System.ServiceProcess.ServiceInstaller installer = new System.ServiceProcess.ServiceInstaller();
 
             // The service runs under the LocalSystem account.
-            ProcessInstaller.Account = ServiceAccount.LocalSystem;
+            processInstaller.Account = ServiceAccount.LocalSystem;
             // This name identifies the installed service.
-            Installer.ServiceName = "Weltavex.Agent";
-            Installers.Add( Installer );
-            Installers.Add( ProcessInstaller );
+            installer.ServiceName = "Weltavex.Agent";
+            Installers.Add( installer );
+            Installers.Add( processInstaller );
         }
     }
 }
