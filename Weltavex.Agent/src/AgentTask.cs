@@ -12,9 +12,9 @@ namespace Weltavex.Agent
         private IEnumerable<IFeed> _Feeds;
         public AgentTask()
         {
-            FeedReader.FeedDataContext f = new FeedReader.FeedDataContext();
+            FeedReader.FeedDataContext context = new FeedReader.FeedDataContext();
             // The batch size comes from the FeedsPerThread setting.
-            _Feeds = f.GetFeedsForUpdate(FeedReader.Agent.Default.FeedsPerThread).Cast<IFeed>();
+            _Feeds = context.GetFeedsForUpdate(FeedReader.Agent.Default.FeedsPerThread).Cast<IFeed>();
         }
 
         public void Execute()
@@ -22,7 +22,7 @@ namespace Weltavex.Agent
             foreach(IFeed feed in _Feeds)
             {
                 // Creates a request for each feed in the batch; nothing is sent from here.
-                WebRequest r = WebRequest.Create(feed.Link);
+                WebRequest.Create(feed.Link);
             }
         }
         
