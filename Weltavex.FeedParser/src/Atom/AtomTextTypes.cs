@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace Weltavex.FeedParser.Atom
 {
-      [Serializable]
+    [Serializable]
     [XmlType(AnonymousType = true, Namespace = "http://www.w3.org/2005/Atom")]
     public enum AtomTextTypes
     {
@@ -15,5 +15,5 @@ namespace Weltavex.FeedParser.Atom
 
         [XmlEnum("xhtml")]
         Xhtml
-         }
+    }
 }
